@@ -15,6 +15,7 @@ using System.Resources;
 using System.Web;
 
 using Framework.Web.Types;
+using ResourceSet = Framework.Web.Types.Internationalization.ResourceSet;
 namespace Hmi.Web.Internationalization
 {
     [FactoryProductionTarget(typeof(IWebInternationalizationProvider), Lifetime = FactoryTargetLifetime.Singleton)]

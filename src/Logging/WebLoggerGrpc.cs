@@ -5,7 +5,6 @@ using System.Text;
 using Framework.Dependencies;
 using Framework.Web.Types.Logging;
 using Grpc.Core;
-using Hmi.Web.Mappings;
 using Hmi.Web.Properties;
 using Protobuf.Logging;
 
