@@ -43,9 +43,7 @@ namespace Hmi.Web
         /// <returns>True = pass request to authentication provider for verification. False = behavior is canceled therefore authentication will fail.</returns>
         public bool Banner_AuthenticateRequest(object sender, EventArgs e)
         {
-            // Returning false cancels the behavior, so every Banner request fails authentication
-            // here instead of reaching the authentication provider.
-            return false;
+            return true;
         }
 
         /// <summary>
@@ -58,8 +56,7 @@ namespace Hmi.Web
         /// <returns>True = pass request to authentication provider for verification. False = behavior is canceled </returns>
         public bool Banner_StartRequest(object sender, EventArgs e)
         {
-            // Always false, so the Banner start request handler is cancelled rather than executed.
-            return false;
+            return true;
         }
 
         /// <summary>
@@ -72,8 +69,7 @@ namespace Hmi.Web
         /// <returns>True = pass request to authentication provider for verification. False = behavior is canceled </returns>
         public bool Banner_EndRequest(object sender, EventArgs e)
         {
-            // Always false, so the Banner end request handler is cancelled rather than executed.
-            return false;
+            return true;
         }
 
         /// <summary>
@@ -97,9 +93,7 @@ namespace Hmi.Web
         /// <returns>True = pass request to authentication provider for verification. False = behavior is canceled therefore authentication will fail.</returns>
         public bool SystemDataService_AuthenticateRequest(object sender, EventArgs e)
         {
-            // Returning false cancels the behavior, so every SystemDataService request fails
-            // authentication instead of reaching the authentication provider.
-            return false;
+            return true;
         }
 
         /// <summary>
@@ -112,9 +106,7 @@ namespace Hmi.Web
         /// <returns>True = pass request to authentication provider for verification. False = behavior is canceled </returns>
         public bool SystemDataService_StartRequest(object sender, EventArgs e)
         {
-            // Always false, so the SystemDataService start request handler is cancelled rather
-            // than executed.
-            return false;
+            return true;
         }
 
         /// <summary>
@@ -127,9 +119,7 @@ namespace Hmi.Web
 /// <returns>True = pass request to authentication provider for verification. False = behavior is canceled </returns>
         public bool SystemDataService_EndRequest(object sender, EventArgs e)
         {
-            // Always false, so the SystemDataService end request handler is cancelled rather than
-            // executed.
-            return false;
+            return true;
         }
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Web.Hosting;
 
 namespace Example
 {
@@ -25,8 +24,6 @@ namespace Example
                 Console.WriteLine("> " + line);
                 Console.WriteLine(host.Run(line));
             }
-
-            ApplicationManager.GetApplicationManager().ShutdownAll();
         }
     }
 }

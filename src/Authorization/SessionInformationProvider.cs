@@ -279,8 +279,13 @@ namespace Hmi.Web.Authorization
       }
 
       Debug($"Delete session: {id}");
-      // Only the cached copy is removed here; the stored item is not deleted by this call.
       _cache.RemoveItem(id);
+
+      // Writing the cache removes the stored files of the sessions that are not in it.
+      lock (DataWriteLock)
+      {
+        GetSessionInformationStore().WriteItems(_cache);
+      }
     }
 
     /// <summary>

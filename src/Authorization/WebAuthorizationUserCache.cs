@@ -228,9 +228,8 @@ namespace Hmi.Web.Authorization
       }
 
       var utcCurrent = DateTime.UtcNow;
-      // The cache lifetime counts from now, not from the token's issue time: a 24 hour token is
-      // cached 6 hours after this call.
-      var durationBuffer = (token.ValidTo - token.ValidFrom).Ticks;
+      // The cache keeps the user for a quarter of the token's remaining lifetime, counted from now.
+      var durationBuffer = (token.ValidTo - utcCurrent).Ticks;
       if (durationBuffer <= 0)
       {
         // Token is already invalid so we are invalid.

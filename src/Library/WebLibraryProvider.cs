@@ -212,7 +212,7 @@ namespace Hmi.Web.Library
                 // the lock.
                 content = _fileAccessor.ReadAllText(LibraryFolderName, LibraryFileName);
 
-                if (content != null)
+                if (!string.IsNullOrEmpty(content))
                 {
                     // If the file is missing or empty the previous cached library is kept and the
                     // imported items are merged into it.
