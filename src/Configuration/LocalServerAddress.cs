@@ -109,7 +109,9 @@ namespace Hmi.Web.Configuration
                 // address.
                 var address = GetSetting("Server", serviceKey, serviceName);
 
-                if (!Uri.TryCreate(address, UriKind.Absolute, out var uri))
+                // A rooted path such as "/alarms/" is relative to the local server; Mono on Unix
+                // would otherwise take it for an absolute file URI.
+                if (address.StartsWith("/", StringComparison.Ordinal) || !Uri.TryCreate(address, UriKind.Absolute, out var uri))
                 {
                     if (!Uri.TryCreate(address, UriKind.Relative, out var path))
                     {

@@ -1,0 +1,80 @@
+using System;
+using System.IO;
+using System.Linq;
+using Hmi.Web.Authorization;
+using Hmi.Web.Authorization.SessionStore;
+using Xunit;
+
+namespace Hmi.Web.Tests
+{
+    public sealed class SessionStoreTests : IDisposable
+    {
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "hmi-sessions-" + Guid.NewGuid().ToString("N"));
+
+        public SessionStoreTests()
+        {
+            Directory.CreateDirectory(_folder);
+            SessionInformationProvider.EnableSessionManagementTask = false;
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(_folder, true);
+        }
+
+        [Fact]
+        public void SynchronizedAddReadsAMissingIdOnce_AndRemembersItWasNotFound()
+        {
+            var cache = new SessionMemoryCache();
+            var id = Guid.NewGuid();
+            var reads = 0;
+            Func<Guid, SessionCacheItem> read = _ => { reads++; return null; };
+
+            Assert.Null(cache.SynchronizedAdd(id, read));
+            Assert.Null(cache.SynchronizedAdd(id, read));
+            Assert.Equal(1, reads);
+            Assert.Empty(cache);
+        }
+
+        [Fact]
+        public void FileStoreReadsBackWhatItWrote_AndRemovesStaleFiles()
+        {
+            var store = new SessionInformationFileStore(_folder, new FakeLogger()) { MaximumAge = TimeSpan.FromHours(1) };
+            var fresh = Guid.NewGuid();
+            var stale = Guid.NewGuid();
+            store.WriteItem(new SessionCacheItem(fresh, "fresh data"));
+            store.WriteItem(new SessionCacheItem(stale, "stale data"));
+            File.SetLastWriteTimeUtc(Path.Combine(_folder, stale + ".session"), DateTime.UtcNow.AddHours(-2));
+
+            Assert.Equal("fresh data", store.ReadItem(fresh).Data);
+            Assert.Equal(new[] { fresh }, store.ReadItems(DateTime.MinValue).Select(i => i.Id));
+            Assert.False(File.Exists(Path.Combine(_folder, stale + ".session")));
+        }
+
+        [Fact]
+        public void SessionDataRefusesATamperedCipher()
+        {
+            var cipher = SessionData.Encrypt("secret");
+            Assert.True(SessionData.TryDecrypt(cipher, out var clearText));
+            Assert.Equal("secret", clearText);
+
+            var last = int.Parse(cipher.Substring(cipher.Length - 3));
+            var tampered = cipher.Substring(0, cipher.Length - 3) + ((last + 1) % 256).ToString("D3");
+            Assert.False(SessionData.TryDecrypt(tampered, out _));
+        }
+
+        [Fact]
+        public void DeletedSessionIsGoneFromStorageToo()
+        {
+            var store = new SessionInformationFileStore(_folder, new FakeLogger());
+            var provider = new SessionInformationProvider(new FakeLogger(), null, store);
+            var id = Guid.NewGuid();
+            provider.SaveSessionInformation(id, "token");
+
+            provider.DeleteSessionInformation(id);
+
+            Assert.Null(provider.GetSessionInformation(id));
+            Assert.Null(store.ReadItem(id));
+        }
+    }
+}
