@@ -9,6 +9,7 @@ using System.Web.Hosting;
 using Framework.Dependencies;
 using Framework.Web.Types.Authorization;
 using Framework.Web.Types.Environment;
+using Grpc.Core;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -50,6 +51,14 @@ namespace Example
         public void Stop(bool immediate)
         {
             HostingEnvironment.UnregisterObject(this);
+        }
+
+        /// <summary>
+        /// Closes the site's gRPC channels, whose threads would keep the process alive.
+        /// </summary>
+        public void Shutdown()
+        {
+            GrpcEnvironment.ShutdownChannelsAsync().Wait();
         }
 
         public string Run(string line)

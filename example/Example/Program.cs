@@ -24,6 +24,8 @@ namespace Example
                 Console.WriteLine("> " + line);
                 Console.WriteLine(host.Run(line));
             }
+
+            host.Shutdown();
         }
     }
 }

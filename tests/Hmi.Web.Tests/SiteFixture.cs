@@ -73,6 +73,7 @@ namespace Hmi.Web.Tests
 
         public void Dispose()
         {
+            Host.Shutdown();
             _service.Stop();
         }
 
