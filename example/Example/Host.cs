@@ -128,7 +128,7 @@ namespace Example
                 var method = candidate.IsGenericMethodDefinition
                     ? candidate.MakeGenericMethod(candidate.GetGenericArguments().Select(_ => typeof(JObject)).ToArray())
                     : candidate;
-                var values = Convert(method.GetParameters(), arguments, user);
+                var values = ConvertArguments(method.GetParameters(), arguments, user);
                 if (values == null)
                 {
                     continue;
@@ -175,7 +175,7 @@ namespace Example
         /// <summary>
         /// The method's arguments from the JSON array, or null when they don't fit its parameters.
         /// </summary>
-        private static object[] Convert(ParameterInfo[] parameters, JArray arguments, IWebUser user)
+        private static object[] ConvertArguments(ParameterInfo[] parameters, JArray arguments, IWebUser user)
         {
             if (parameters.Count(p => p.ParameterType != typeof(IWebUser)) != arguments.Count)
             {
