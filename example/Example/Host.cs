@@ -2,8 +2,8 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.InteropServices;
 using System.Security;
+using System.Text;
 using System.Web;
 using System.Web.Hosting;
 using Framework.Dependencies;
@@ -12,6 +12,7 @@ using Framework.Web.Types.Environment;
 using Grpc.Core;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using TypesCommon.Models.Generic;
 
 namespace Example
 {
@@ -147,7 +148,7 @@ namespace Example
                     return "done";
                 }
 
-                return result is SecureString secret ? Text(secret) : JsonConvert.SerializeObject(result, Formatting.Indented);
+                return result is SecureString secret ? secret.Process(Encoding.UTF8.GetString) : JsonConvert.SerializeObject(result, Formatting.Indented);
             }
 
             throw new MissingMethodException($"{name} has no method {methodName} whose parameters take {arguments}");
@@ -215,31 +216,7 @@ namespace Example
 
         private static SecureString Secure(string text)
         {
-            if (text == null)
-            {
-                return null;
-            }
-
-            var secure = new SecureString();
-            foreach (var character in text)
-            {
-                secure.AppendChar(character);
-            }
-
-            return secure;
-        }
-
-        private static string Text(SecureString secure)
-        {
-            var pointer = Marshal.SecureStringToGlobalAllocUnicode(secure);
-            try
-            {
-                return Marshal.PtrToStringUni(pointer, secure.Length);
-            }
-            finally
-            {
-                Marshal.ZeroFreeGlobalAllocUnicode(pointer);
-            }
+            return text == null ? null : Encoding.UTF8.GetBytes(text).ToSecureString();
         }
     }
 }
