@@ -26,11 +26,13 @@ namespace Example
         private string _identityId;
 
         /// <summary>
-        /// Creates the application domain of the site at sitePath (virtual path /WebHmi) and starts the host in it.
+        /// Creates the application domain of the site at sitePath, named by that path, and starts the host in it.
+        /// The virtual path is "/": only there does Mono read the site's machineKey on a thread without a request,
+        /// such as the session management loop's.
         /// </summary>
         public static Host Create(string sitePath)
         {
-            var host = (Host)ApplicationManager.GetApplicationManager().CreateObject("WebHmi", typeof(Host), "/WebHmi", sitePath, false);
+            var host = (Host)ApplicationManager.GetApplicationManager().CreateObject(sitePath, typeof(Host), "/", sitePath, false);
             host.Start();
             return host;
         }

@@ -86,7 +86,8 @@ namespace Hmi.Web.Tests
             Assert.Empty(_library.ImportMenu(new Dictionary<Guid, LibraryContentItemModel> { { first.ItemId, first } }));
 
             var already = _library.ImportMenu(new Dictionary<Guid, LibraryContentItemModel> { { first.ItemId, first }, { second.ItemId, second } });
-            Assert.Equal(new Dictionary<Guid, string> { { first.ItemId, "first" } }, already);
+            Assert.Equal(first.ItemId, already.Single().Key);
+            Assert.Equal("first", already.Single().Value);
         }
 
         [Fact]

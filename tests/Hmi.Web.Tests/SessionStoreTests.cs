@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Hmi.Web.Authorization;
 using Hmi.Web.Authorization.SessionStore;
 using Xunit;
@@ -75,6 +76,32 @@ namespace Hmi.Web.Tests
 
             Assert.Null(provider.GetSessionInformation(id));
             Assert.Null(store.ReadItem(id));
+        }
+    }
+
+    /// <summary>
+    /// The site's own session management loop, on its background thread, keeps what was stored.
+    /// </summary>
+    public class SessionLoopTests : IClassFixture<BusySessionLoopSiteFixture>
+    {
+        private readonly SiteFixture _site;
+
+        public SessionLoopTests(BusySessionLoopSiteFixture site)
+        {
+            _site = site;
+        }
+
+        [Fact]
+        public void SavedSessionsAndTheSignedInUserOutlastTheLoopsPasses()
+        {
+            _site.SignIn("admin");
+            var id = Guid.NewGuid();
+            Assert.Equal("done", _site.Host.Run($"ISessionInformationProvider.SaveSessionInformation [\"{id}\",\"hello\"]"));
+            Thread.Sleep(2000);
+
+            Assert.Equal("hello", (string)_site.Json($"ISessionInformationProvider.GetSessionInformation [\"{id}\"]"));
+            Assert.Equal("admin", (string)_site.Json("IWebAuthorizationProvider.GetWebUser [\"admin\"]")["AuthorizedUser"]["Identity"]["Name"]);
+            Assert.Equal("admin-pass", _site.Host.Run("WebAuthorizationProvider.GetCredentials [\"admin\"]"));
         }
     }
 }

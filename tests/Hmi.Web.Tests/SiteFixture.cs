@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Web.Hosting;
 using Example;
 using GarnovexWebService;
 using Newtonsoft.Json.Linq;
@@ -13,11 +14,18 @@ namespace Hmi.Web.Tests
     /// Lays out a temporary site as example/ does, starts the platform's stand-in on a free loopback
     /// port and creates the example host's application domain on the site.
     /// </summary>
-    public sealed class SiteFixture : IDisposable
+    public class SiteFixture : IDisposable
     {
         private readonly PlatformWebService _service;
+        private readonly string _site;
 
         public SiteFixture()
+            : this("")
+        {
+        }
+
+        /// <param name="appSettings">More "add" elements for the site's appSettings.</param>
+        protected SiteFixture(string appSettings)
         {
             var bin = AppDomain.CurrentDomain.BaseDirectory;
             Root = Path.Combine(Path.GetTempPath(), "hmi-web-tests-" + Guid.NewGuid().ToString("N"));
@@ -25,11 +33,12 @@ namespace Hmi.Web.Tests
             _service = new PlatformWebService(bin, ServiceLog);
             var port = _service.Start("127.0.0.1", 0);
 
-            var site = Path.Combine(Root, "WebHmi");
+            var site = _site = Path.Combine(Root, "WebHmi");
             Copy(bin, Path.Combine(site, "bin"));
             Copy(Path.Combine(bin, "App_data"), DataFolder(""));
-            File.WriteAllText(Path.Combine(site, "Web.config"),
-                $"<configuration><appSettings><add key=\"GarnovexWebService\" value=\"127.0.0.1:{port}\" /></appSettings></configuration>");
+            // The example site's Web.config, pointed at the stand-in's port.
+            var config = File.ReadAllText(Path.Combine(bin, "Site.config"));
+            File.WriteAllText(Path.Combine(site, "Web.config"), config.Replace("localhost:23200\" />", $"127.0.0.1:{port}\" />{appSettings}"));
             Directory.CreateDirectory(Path.Combine(Root, "Resources"));
             File.WriteAllText(Path.Combine(Root, "Resources", "Tags.resx"), Resx("Current", "Current (neutral)"));
             File.WriteAllText(Path.Combine(Root, "Resources", "Tags.fr.resx"), Resx("Current", "Courant"));
@@ -74,6 +83,7 @@ namespace Hmi.Web.Tests
         public void Dispose()
         {
             Host.Shutdown();
+            ApplicationManager.GetApplicationManager().ShutdownApplication(_site);
             _service.Stop();
         }
 
@@ -98,6 +108,17 @@ namespace Hmi.Web.Tests
             {
                 File.Copy(file, file.Replace(from, to));
             }
+        }
+    }
+
+    /// <summary>
+    /// A site whose session management loop makes its passes without a pause.
+    /// </summary>
+    public sealed class BusySessionLoopSiteFixture : SiteFixture
+    {
+        public BusySessionLoopSiteFixture()
+            : base("<add key=\"SessionManagementIntervalMinutes\" value=\"0\" />")
+        {
         }
     }
 
