@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Framework.Dependencies;
 using Framework.Web.Types.Internationalization;
 using TimeZoneConverter;
@@ -12,10 +13,16 @@ namespace Hmi.Web.Internationalization
     {
         public IanaTimeZone GetCurrentTimeZone(string language)
         {
-            // This throws when the local Windows zone has no IANA mapping.
+            // A Windows zone is mapped to its IANA zone; a local id that is already an IANA id (Mono on
+            // Linux) is used as it is. This throws when the local zone is neither.
             if (!TZConvert.TryWindowsToIana(TimeZoneInfo.Local.Id, out string currentTimeZoneId))
             {
-                throw new ArgumentException($"Could not find IANA time zone corresponding to the Windows time zone '{TimeZoneInfo.Local.Id}'.");
+                if (!TZConvert.KnownIanaTimeZoneNames.Contains(TimeZoneInfo.Local.Id))
+                {
+                    throw new ArgumentException($"Could not find IANA time zone corresponding to the Windows time zone '{TimeZoneInfo.Local.Id}'.");
+                }
+
+                currentTimeZoneId = TimeZoneInfo.Local.Id;
             }
 
             // The names are localized for the given language.

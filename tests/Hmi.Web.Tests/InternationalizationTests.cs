@@ -21,5 +21,24 @@ namespace Hmi.Web.Tests
             Assert.Throws<ArgumentOutOfRangeException>(() => provider.SaveSystemRegionalSettings("zz-ZZ", "€"));
             Assert.False(files.FileExists("Configuration", "HmiConfiguration.json"));
         }
+
+        [Fact]
+        public void LocalZoneGivenAsAnIanaIdIsTheCurrentZone()
+        {
+            var tz = Environment.GetEnvironmentVariable("TZ");
+            Environment.SetEnvironmentVariable("TZ", "Europe/Paris");
+            TimeZoneInfo.ClearCachedData();
+            try
+            {
+                var zone = new WebTimeZoneProvider().GetCurrentTimeZone("en");
+                Assert.Equal("Europe/Paris", zone.IanaTimeZoneName);
+                Assert.Equal("CET", zone.StandardName);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", tz);
+                TimeZoneInfo.ClearCachedData();
+            }
+        }
     }
 }

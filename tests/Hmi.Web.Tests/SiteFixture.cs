@@ -43,7 +43,7 @@ namespace Hmi.Web.Tests
             File.WriteAllText(Path.Combine(Root, "Resources", "Tags.resx"), Resx("Current", "Current (neutral)"));
             File.WriteAllText(Path.Combine(Root, "Resources", "Tags.fr.resx"), Resx("Current", "Courant"));
 
-            // As example/start does: the current zone is UTC.
+            // A fixed current zone for the time zone job test: UTC.
             Environment.SetEnvironmentVariable("TZ", "UTC");
             Host = Host.Create(site);
         }
