@@ -403,7 +403,7 @@ namespace Hmi.Web.Library
             {
                 _webLogger.LogDebug(loggingCategory, $"The library file {LibraryFileName} does not exist. Returning an empty library.");
                 _libraryLastReadUtc = timeRead;
-                return new Dictionary<Guid, LibraryContentItemModel>();
+                return _library = new Dictionary<Guid, LibraryContentItemModel>();
             }
 
             try
@@ -416,12 +416,12 @@ namespace Hmi.Web.Library
                 throw;
             }
 
-            // An empty file gives a fresh empty dictionary, and the cached library is left
-            // unchanged.
+            // An empty file gives a fresh empty dictionary, kept as the cached library like one read
+            // from the file.
             if (string.IsNullOrEmpty(content))
             {
                 _libraryLastReadUtc = timeRead;
-                return new Dictionary<Guid, LibraryContentItemModel>();
+                return _library = new Dictionary<Guid, LibraryContentItemModel>();
             }
             try
             {

@@ -46,6 +46,11 @@ namespace Hmi.Web.Tests
     {
         private readonly Dictionary<string, Tuple<string, DateTime>> _files = new Dictionary<string, Tuple<string, DateTime>>();
 
+        /// <summary>
+        /// Added to the time of each write; less than zero, a write seems no later than the read before it.
+        /// </summary>
+        public TimeSpan WriteTimeOffset { get; set; }
+
         public string ReadAllText(string folderName, string fileName, string systemDataServiceAlt = null)
         {
             return _files.TryGetValue(folderName + "/" + fileName, out var file) ? file.Item1 : string.Empty;
@@ -53,7 +58,7 @@ namespace Hmi.Web.Tests
 
         public void WriteAllText(string folderName, string fileName, string contents)
         {
-            _files[folderName + "/" + fileName] = Tuple.Create(contents, DateTime.UtcNow);
+            _files[folderName + "/" + fileName] = Tuple.Create(contents, DateTime.UtcNow + WriteTimeOffset);
         }
 
         public bool FileExists(string folderName, string fileName) => _files.ContainsKey(folderName + "/" + fileName);

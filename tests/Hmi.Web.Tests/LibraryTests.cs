@@ -90,6 +90,30 @@ namespace Hmi.Web.Tests
             Assert.Equal("first", already.Single().Value);
         }
 
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void TwoSavesOnANewLibraryBothStay_WhenTheFileTimeIsNoLaterThanTheRead(bool emptyFile)
+        {
+            var files = new MemoryFileAccessor();
+            if (emptyFile)
+            {
+                files.WriteAllText("Library", "Library.json", "");
+            }
+
+            files.WriteTimeOffset = TimeSpan.FromSeconds(-1);
+            var library = new WebLibraryProvider(new FakeLogger(), files);
+            var first = Item("first");
+            var second = Item("second");
+
+            Assert.True(library.SaveSingleLibraryItemAndChildren(first));
+            Assert.True(library.SaveSingleLibraryItemAndChildren(second));
+
+            var owner = FakeAuthorizationProvider.User("owner");
+            Assert.Equal(new[] { "first", "second" }, library.GetLibraryItemList(_contentType, owner, false, false).Select(i => i.DisplayName).OrderBy(n => n));
+            Assert.Contains(first.ItemId.ToString(), files.ReadAllText("Library", "Library.json"));
+        }
+
         [Fact]
         public void ApplicationName_UnknownGuidGivesEmpty_TextThatIsNotAGuidThrows()
         {
