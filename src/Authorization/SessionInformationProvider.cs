@@ -279,12 +279,14 @@ namespace Hmi.Web.Authorization
       }
 
       Debug($"Delete session: {id}");
-      _cache.RemoveItem(id);
 
-      // Writing the cache removes the stored files of the sessions that are not in it.
+      // The cached and the stored item go together under the lock that the populate pass takes,
+      // so a pass cannot put the deleted session back; the other sessions' files are left as
+      // they are, so their ages are kept.
       lock (DataWriteLock)
       {
-        GetSessionInformationStore().WriteItems(_cache);
+        _cache.RemoveItem(id);
+        GetSessionInformationStore().DeleteItem(id);
       }
     }
 
@@ -354,7 +356,7 @@ namespace Hmi.Web.Authorization
     [SuppressMessage("Microsoft.Design", "CA1031:DoNotCatchGeneralExceptionTypes")]
     private void ManageSessionStorage()
     {
-      // Errors are swallowed so one failed pass does not stop the background loop.
+      // Errors are logged and not rethrown, so one failed pass does not stop the background loop.
       try
       {
         PopulateCacheFromStorage();
@@ -366,8 +368,9 @@ namespace Hmi.Web.Authorization
 
         Debug($"Session cache count: {_cache.Count}");
       }
-      catch (Exception)
+      catch (Exception ex)
       {
+        _webLogger.LogError(LogCategory, "The session management pass failed.", ex);
       }
     }
 
@@ -378,9 +381,13 @@ namespace Hmi.Web.Authorization
     {
       // With the 60 minute default at 12:00 UTC, only items updated since 11:00 are loaded.
       var timestamp = DateTime.UtcNow - MaximumCacheAge;
-      var items = GetSessionInformationStore().ReadItems(timestamp);
 
-      _cache.Update(items);
+      lock (DataWriteLock)
+      {
+        var items = GetSessionInformationStore().ReadItems(timestamp);
+
+        _cache.Update(items);
+      }
 
       Debug($"After populate sessions from storage: {_cache.Count} items newer than {timestamp:s}");
     }

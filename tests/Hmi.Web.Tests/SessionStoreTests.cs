@@ -53,6 +53,29 @@ namespace Hmi.Web.Tests
         }
 
         [Fact]
+        public void FileStoreOnAFileSystemKeepsItsFreshFiles()
+        {
+            var store = new SessionInformationFileStore(new SessionFileSystem(_folder), new FakeLogger());
+            var id = Guid.NewGuid();
+            store.WriteItem(new SessionCacheItem(id, "fresh data"));
+
+            Assert.Equal(new[] { id }, store.ReadItems(DateTime.MinValue).Select(i => i.Id));
+        }
+
+        [Fact]
+        public void CacheUpdateReportsOnlyRealChanges()
+        {
+            var cache = new SessionMemoryCache();
+            var a = new SessionCacheItem(Guid.NewGuid(), "a");
+            var b = new SessionCacheItem(Guid.NewGuid(), "b");
+
+            Assert.True(cache.Update(new[] { a, b }));
+            Assert.False(cache.Update(new[] { a, b }));
+            Assert.True(cache.Update(new[] { a }));
+            Assert.Equal(new[] { a.Id }, cache.Select(i => i.Id));
+        }
+
+        [Fact]
         public void SessionDataRefusesATamperedCipher()
         {
             var cipher = SessionData.Encrypt("secret");
@@ -70,12 +93,19 @@ namespace Hmi.Web.Tests
             var store = new SessionInformationFileStore(_folder, new FakeLogger());
             var provider = new SessionInformationProvider(new FakeLogger(), null, store);
             var id = Guid.NewGuid();
+            var other = Guid.NewGuid();
             provider.SaveSessionInformation(id, "token");
+            provider.SaveSessionInformation(other, "other token");
+            var otherFile = Path.Combine(_folder, other + ".session");
+            var otherTime = DateTime.UtcNow.AddMinutes(-30);
+            File.SetLastWriteTimeUtc(otherFile, otherTime);
 
             provider.DeleteSessionInformation(id);
 
             Assert.Null(provider.GetSessionInformation(id));
             Assert.Null(store.ReadItem(id));
+            // The other session keeps its age.
+            Assert.Equal(otherTime, File.GetLastWriteTimeUtc(otherFile));
         }
     }
 

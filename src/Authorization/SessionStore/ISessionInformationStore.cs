@@ -44,5 +44,11 @@ namespace Hmi.Web.Authorization.SessionStore
         /// </summary>
         /// <param name="item">The item.</param>
         void WriteItem(SessionCacheItem item);
+
+        /// <summary>
+        /// Deletes the item with the ID from the store if it exists.
+        /// </summary>
+        /// <param name="id">The unique Id.</param>
+        void DeleteItem(Guid id);
     }
 }

@@ -50,7 +50,10 @@ namespace Hmi.Web.Authorization.SessionStore
 
     public string ReadContents( ISessionFile file )
     {
-      SessionData.TryDecrypt(Convert( file ).Read(), out var clearText );
+      if (!SessionData.TryDecrypt(Convert( file ).Read(), out var clearText ))
+      {
+        throw new InvalidOperationException($"Could not decrypt the session file {file.Name}.");
+      }
 
       return clearText;
     }

@@ -31,6 +31,7 @@ namespace Hmi.Web.Authorization.SessionStore
     {
       _webLogger = logger ?? throw new ArgumentNullException( nameof( logger ) );
       _fileSystem = fileSystem ?? throw new ArgumentNullException( nameof( fileSystem ) );
+      MaximumAge = TimeSpan.FromHours( 24 );
     }
 
     public int GetItemCount()
@@ -108,6 +109,11 @@ namespace Hmi.Web.Authorization.SessionStore
       }
 
       WriteCacheItem( item );
+    }
+
+    public void DeleteItem( Guid id )
+    {
+      DeleteCacheItem( GetSessionFile( id ) );
     }
 
     public SessionCacheItem ReadItem( Guid id )

@@ -40,7 +40,7 @@ namespace Hmi.Web.Authorization.SessionStore
         updated = true;
         return item;
       }, ( id, previous ) => {
-        updated = previous.Data?.Equals( item.Data ) == false;
+        updated = !string.Equals( previous.Data, item.Data );
         return item;
       } );
 
@@ -58,14 +58,18 @@ namespace Hmi.Web.Authorization.SessionStore
 
       foreach (var item in items)
       {
+        // Each item is compared with the one the current cache holds for its id.
         newCache.AddOrUpdate( item.Id, id => {
-          updated = true;
+          updated |= !_cache.TryGetValue( id, out var current ) || !string.Equals( current.Data, item.Data );
           return item;
         }, ( id, previous ) => {
-          updated = previous.Data?.Equals( item.Data ) == false;
+          updated |= !string.Equals( previous.Data, item.Data );
           return item;
         } );
       }
+
+      // A real item that the new items leave out is a change too.
+      updated |= this.Any( item => !newCache.ContainsKey( item.Id ) );
 
       _cache = newCache;
 
