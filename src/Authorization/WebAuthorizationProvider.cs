@@ -61,7 +61,7 @@ namespace Hmi.Web.Authorization
     public AuthorizationResult GetWebUserByValidationCode( string identityId, string validationCode )
     {
       var platformAuthorizationProvider = new GrpcPlatformAuthorizationProvider();
-      var platformAuthResponse = platformAuthorizationProvider.GetUser( AuthorizationSupport.GetCurrentUserSessionInformation(), identityId ) ?? new GrpcPlatformAuthResponse {
+      var platformAuthResponse = platformAuthorizationProvider.GetWebUserByValidationCode( identityId, validationCode ) ?? new GrpcPlatformAuthResponse {
         ResponseCode = (int) PlatformResponseCode.UnknownFailure
       };
 

@@ -148,12 +148,14 @@ namespace Hmi.Web.Configuration
         }
 
         /// <summary>
-        /// Replaces every character invalid in a path with '_'. For example, an id "a|b" becomes
-        /// "a_b", so ids that differ only in such characters map to the same file.
+        /// Replaces every character invalid in a file name, the directory separators among them,
+        /// with '_'. For example, an id "a/b" becomes "a_b", so the file stays in the Entities
+        /// folder, and ids that differ only in such characters map to the same file.
         /// </summary>
         private static string ReplaceInvalidPathNameCharacters(string entityType)
         {
-            var invalidCharacters = Path.GetInvalidPathChars();
+            // The backslash is a separator on Windows, and under Mono with MONO_IOMAP too.
+            var invalidCharacters = Path.GetInvalidFileNameChars().Concat(new[] { '\\' }).ToArray();
             // Iterates over a snapshot of the characters because entityType is reassigned inside
             // the loop.
             foreach (var character in entityType.ToArray())

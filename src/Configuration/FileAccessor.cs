@@ -39,7 +39,7 @@ namespace Hmi.Web.Configuration
         /// <param name="fileName">The file name of the resource.</param>
         /// <param name="systemDataServiceAlt">alternative folder path</param>
         /// <returns>
-        /// Either the file contents or an empty string
+        /// The file contents, or an empty string when the file does not exist
         /// </returns>
         [SuppressMessage("Microsoft.Design", "CA1026:DefaultParametersShouldNotBeUsed", Justification = "This is a quick temporary fix that should be removed soon, default parameter feels least invasive / error prone")]
         [SuppressMessage("Microsoft.Design", "CA1031:DoNotCatchGeneralExceptionTypes", Justification = "okay to catch general exception because all exceptions will be file exceptions")]
@@ -56,8 +56,8 @@ namespace Hmi.Web.Configuration
             var logPath = $"{folderName}\\{fileName}";
             try
             {
-                // A failure to resolve the folder is logged and treated like a missing file. Both
-                // cases return an empty string, so callers cannot tell them apart.
+                // A missing file reads as an empty string; a failure to resolve the folder or to
+                // read the file is logged and rethrown, so callers can tell it from an empty file.
                 logPath = Path.Combine(GetFolderPath(folderName, systemDataServiceAlt), fileName);
                 if (this._fileSystem.FileExists(logPath))
                 {
@@ -67,6 +67,7 @@ namespace Hmi.Web.Configuration
             catch (Exception ex)
             {
                 this._webLogger.LogError(LoggingSource, "There was an issue accessing a file of relative filePath " + logPath, ex);
+                throw;
             }
 
             return string.Empty;
@@ -93,7 +94,7 @@ namespace Hmi.Web.Configuration
             {
                 this._webLogger.LogError(LoggingSource, "There was an issue writing to a file of relative filePath " + logPath, ex);
 
-                // Unlike ReadAllText, write failures are logged and then rethrown to the caller.
+                // Like read failures, write failures are logged and then rethrown to the caller.
                 throw;
             }
         }

@@ -44,6 +44,11 @@ namespace Hmi.Web.Tests
 
             Assert.Equal("done", _site.Host.Run($"IEntityAccessor.DeleteEntity [\"{id}\", \"Newtonsoft.Json.Linq.JObject, Newtonsoft.Json\"]"));
             Assert.Equal(JTokenType.Null, _site.Json($"IEntityAccessor.GetEntity [\"{id}\"]").Type);
+
+            // An id with a directory separator names a file in the Entities folder itself.
+            Assert.Equal("done", _site.Host.Run("IEntityAccessor.SaveEntity [\"plant/pump1\", {\"Name\":\"Pump\"}]"));
+            Assert.Equal("Pump", (string)_site.Json("IEntityAccessor.GetEntity [\"plant/pump1\"]")["Name"]);
+            Assert.True(File.Exists(Path.Combine(_site.DataFolder("Entities"), "JObject.plant_pump1.json")));
         }
 
         [Fact]
@@ -82,6 +87,10 @@ namespace Hmi.Web.Tests
             var result = _site.Json("IWebAuthorizationProvider.GetWebUser [\"operator\"]");
             Assert.True((bool)result["IsValidUser"]);
             Assert.Equal("Operator", (string)result["AuthorizedUser"]["DisplayName"]);
+
+            // The platform does not support validation codes, so none signs a user in.
+            var byCode = _site.Json("IWebAuthorizationProvider.GetWebUserByValidationCode [\"operator\",\"123456\"]");
+            Assert.False((bool)byCode["IsValidUser"]);
         }
 
         [Fact]
