@@ -143,8 +143,8 @@ namespace Hmi.Web.Configuration
 
             var builder = new UriBuilder(this.GetServiceAddress(serviceName));
 
-            // Avoids a double slash when joining: "/svc/" plus "/x" becomes "/svc/x". A path
-            // without a leading slash is simply concatenated, so "/svc" plus "x" gives "/svcx".
+            // Joins with exactly one slash: "/svc/" plus "/x" and "/svc" plus "x" both become
+            // "/svc/x".
             if (!string.IsNullOrEmpty(builder.Path) && builder.Path.EndsWith("/", StringComparison.InvariantCultureIgnoreCase) &&
                 path.StartsWith("/", StringComparison.InvariantCultureIgnoreCase))
             {
@@ -153,6 +153,11 @@ namespace Hmi.Web.Configuration
             else if (string.IsNullOrEmpty(builder.Path))
             {
                 builder.Path = string.Empty;
+            }
+            else if (path.Length > 0 && !builder.Path.EndsWith("/", StringComparison.InvariantCultureIgnoreCase) &&
+                !path.StartsWith("/", StringComparison.InvariantCultureIgnoreCase))
+            {
+                builder.Path += "/";
             }
 
             builder.Path += path;

@@ -124,10 +124,14 @@ namespace Hmi.Web.Configuration
             }
             // Every lookup reloads the file first, so edits made to the file on disk are picked up
             // on the next read without a restart.
-            LoadConfigurationEntries();
-            // No owner is passed, so the per-user tier never matches (OwnerIdsMatch returns false
-            // for null) and the result is the site-wide entry, else the default, else null.
-            return GetExactPrioritizedConfigurationValue(itemTypeName, itemIdentifier, itemKey);
+            // Read under the lock that loads and saves take, so the cache cannot change meanwhile.
+            lock (_lock)
+            {
+                LoadConfigurationEntries();
+                // No owner is passed, so the per-user tier never matches (OwnerIdsMatch returns false
+                // for null) and the result is the site-wide entry, else the default, else null.
+                return GetExactPrioritizedConfigurationValue(itemTypeName, itemIdentifier, itemKey);
+            }
         }
 
         /// <summary>
@@ -148,11 +152,15 @@ namespace Hmi.Web.Configuration
             {
                 throw new ArgumentException("Required parameters should not be null or empty");
             }
-            LoadConfigurationEntries();
-            // Precedence is user, then "GlobalSetting", then default. For example, with entries
-            // for owners "", "GlobalSetting" and "u1", asking for "u1" returns the "u1" entry;
-            // asking for "u2" returns the "GlobalSetting" entry.
-            return GetExactPrioritizedConfigurationValue(itemTypeName, itemIdentifier, itemKey, forIdentityId);
+            // Read under the lock that loads and saves take, so the cache cannot change meanwhile.
+            lock (_lock)
+            {
+                LoadConfigurationEntries();
+                // Precedence is user, then "GlobalSetting", then default. For example, with entries
+                // for owners "", "GlobalSetting" and "u1", asking for "u1" returns the "u1" entry;
+                // asking for "u2" returns the "GlobalSetting" entry.
+                return GetExactPrioritizedConfigurationValue(itemTypeName, itemIdentifier, itemKey, forIdentityId);
+            }
         }
 
         /// <summary>
@@ -168,47 +176,51 @@ namespace Hmi.Web.Configuration
                 throw new ArgumentException("Required parameters should not be null or empty");
             }
 
-            LoadConfigurationEntries();
-
-            List<ConfigurationEntry> results = new List<ConfigurationEntry>();
-            // The cache is bucketed by ItemKey, so a whole-type query has to scan every bucket;
-            // the cost grows with the total number of entries.
-            foreach (string itemKey in _configurations.Keys)
+            // Read under the lock that loads and saves take, so the cache cannot change meanwhile.
+            lock (_lock)
             {
-                foreach (ConfigurationEntry config in _configurations[itemKey])
-                {
-                    if (config.ItemType != itemTypeName)
-                    {
-                        continue;
-                    }
-                    // results holds at most one entry per type/identifier/key triple. The linear
-                    // search makes this quadratic in the number of matches.
-                    ConfigurationEntry currentItemType = results.FirstOrDefault(c => c.ItemType == config.ItemType && c.ItemIdentifier == config.ItemIdentifier && c.ItemKey == config.ItemKey);
-                    bool exactNotFound = currentItemType == null;
-                    bool isDefaultConfig = OwnerIdIsDefault(config.OwnerIdentityId);
-                    bool isGlobalSetting = OwnerIdsMatch("GlobalSetting", config.OwnerIdentityId);
-                    bool currentTypeIsDefault = currentItemType != null && OwnerIdIsDefault(currentItemType.OwnerIdentityId);
+                LoadConfigurationEntries();
 
-                    // Per-user entries are never picked here, so this overload only ever returns
-                    // site-wide or default values.
-                    if (exactNotFound && (isDefaultConfig || isGlobalSetting))
+                List<ConfigurationEntry> results = new List<ConfigurationEntry>();
+                // The cache is bucketed by ItemKey, so a whole-type query has to scan every bucket;
+                // the cost grows with the total number of entries.
+                foreach (string itemKey in _configurations.Keys)
+                {
+                    foreach (ConfigurationEntry config in _configurations[itemKey])
                     {
-                        // This is currently the best match, add it
-                        results.Add(config);
-                    }
-                    else if (currentTypeIsDefault && isGlobalSetting)
-                    {
-                        // This is a better match than the default, return it instead
-                        results.Remove(currentItemType);
-                        // Replacement depends on the order entries are met. A default seen after a
-                        // global one for the same triple fails both branches and is skipped, so
-                        // global still wins.
-                        results.Add(config);
+                        if (config.ItemType != itemTypeName)
+                        {
+                            continue;
+                        }
+                        // results holds at most one entry per type/identifier/key triple. The linear
+                        // search makes this quadratic in the number of matches.
+                        ConfigurationEntry currentItemType = results.FirstOrDefault(c => c.ItemType == config.ItemType && c.ItemIdentifier == config.ItemIdentifier && c.ItemKey == config.ItemKey);
+                        bool exactNotFound = currentItemType == null;
+                        bool isDefaultConfig = OwnerIdIsDefault(config.OwnerIdentityId);
+                        bool isGlobalSetting = OwnerIdsMatch("GlobalSetting", config.OwnerIdentityId);
+                        bool currentTypeIsDefault = currentItemType != null && OwnerIdIsDefault(currentItemType.OwnerIdentityId);
+
+                        // Per-user entries are never picked here, so this overload only ever returns
+                        // site-wide or default values.
+                        if (exactNotFound && (isDefaultConfig || isGlobalSetting))
+                        {
+                            // This is currently the best match, add it
+                            results.Add(config);
+                        }
+                        else if (currentTypeIsDefault && isGlobalSetting)
+                        {
+                            // This is a better match than the default, return it instead
+                            results.Remove(currentItemType);
+                            // Replacement depends on the order entries are met. A default seen after a
+                            // global one for the same triple fails both branches and is skipped, so
+                            // global still wins.
+                            results.Add(config);
+                        }
                     }
                 }
-            }
 
-            return results;
+                return results;
+            }
         }
 
         /// <summary>
@@ -226,40 +238,44 @@ namespace Hmi.Web.Configuration
                 throw new ArgumentException("Required parameters should not be null or empty");
             }
 
-            LoadConfigurationEntries();
-
-            List<ConfigurationEntry> results = new List<ConfigurationEntry>();
-            // Same selection as the type-only overload, narrowed to one identifier; see the notes
-            // there.
-            foreach (string itemKey in _configurations.Keys)
+            // Read under the lock that loads and saves take, so the cache cannot change meanwhile.
+            lock (_lock)
             {
-                foreach (ConfigurationEntry config in _configurations[itemKey])
-                {
-                    if (config.ItemType != itemTypeName || config.ItemIdentifier != itemIdentifier)
-                    {
-                        continue;
-                    }
-                    ConfigurationEntry currentItemType = results.FirstOrDefault(c => c.ItemType == config.ItemType && c.ItemIdentifier == config.ItemIdentifier && c.ItemKey == config.ItemKey);
-                    bool exactNotFound = currentItemType == null;
-                    bool isDefaultConfig = OwnerIdIsDefault(config.OwnerIdentityId);
-                    bool isGlobalSetting = OwnerIdsMatch("GlobalSetting", config.OwnerIdentityId);
-                    bool currentTypeIsDefault = currentItemType != null && OwnerIdIsDefault(currentItemType.OwnerIdentityId);
+                LoadConfigurationEntries();
 
-                    if (exactNotFound && (isDefaultConfig || isGlobalSetting))
+                List<ConfigurationEntry> results = new List<ConfigurationEntry>();
+                // Same selection as the type-only overload, narrowed to one identifier; see the notes
+                // there.
+                foreach (string itemKey in _configurations.Keys)
+                {
+                    foreach (ConfigurationEntry config in _configurations[itemKey])
                     {
-                        // This is currently the best match, add it
-                        results.Add(config);
-                    }
-                    else if (currentTypeIsDefault && isGlobalSetting)
-                    {
-                        // This is a better match than the default, return it instead
-                        results.Remove(currentItemType);
-                        results.Add(config);
+                        if (config.ItemType != itemTypeName || config.ItemIdentifier != itemIdentifier)
+                        {
+                            continue;
+                        }
+                        ConfigurationEntry currentItemType = results.FirstOrDefault(c => c.ItemType == config.ItemType && c.ItemIdentifier == config.ItemIdentifier && c.ItemKey == config.ItemKey);
+                        bool exactNotFound = currentItemType == null;
+                        bool isDefaultConfig = OwnerIdIsDefault(config.OwnerIdentityId);
+                        bool isGlobalSetting = OwnerIdsMatch("GlobalSetting", config.OwnerIdentityId);
+                        bool currentTypeIsDefault = currentItemType != null && OwnerIdIsDefault(currentItemType.OwnerIdentityId);
+
+                        if (exactNotFound && (isDefaultConfig || isGlobalSetting))
+                        {
+                            // This is currently the best match, add it
+                            results.Add(config);
+                        }
+                        else if (currentTypeIsDefault && isGlobalSetting)
+                        {
+                            // This is a better match than the default, return it instead
+                            results.Remove(currentItemType);
+                            results.Add(config);
+                        }
                     }
                 }
-            }
 
-            return results;
+                return results;
+            }
         }
 
         /// <summary>
@@ -276,51 +292,55 @@ namespace Hmi.Web.Configuration
             {
                 throw new ArgumentException("Required parameters should not be null or empty");
             }
-            LoadConfigurationEntries();
-
-            List<ConfigurationEntry> results = new List<ConfigurationEntry>();
-            foreach (string itemKey in _configurations.Keys)
+            // Read under the lock that loads and saves take, so the cache cannot change meanwhile.
+            lock (_lock)
             {
-                foreach (ConfigurationEntry config in _configurations[itemKey])
-                {
-                    if (config.ItemType != itemTypeName)
-                    {
-                        continue;
-                    }
-                    ConfigurationEntry currentItemType = results.FirstOrDefault(c => c.ItemType == config.ItemType && c.ItemIdentifier == config.ItemIdentifier && c.ItemKey == config.ItemKey);
-                    bool exactFound = currentItemType != null;
-                    bool exactNotFound = currentItemType == null;
-                    bool isDefaultConfig = OwnerIdIsDefault(config.OwnerIdentityId);
-                    bool isGlobalSetting = OwnerIdsMatch("GlobalSetting", config.OwnerIdentityId);
-                    // Unlike the site-wide overloads, entries owned by the requested identity also
-                    // qualify. The comparison goes through the authorization provider, not plain
-                    // string equality.
-                    bool isForId = OwnerIdsMatch(config.OwnerIdentityId, forIdentityId);
-                    bool currentTypeIsDefault = exactFound && OwnerIdIsDefault(currentItemType.OwnerIdentityId);
-                    bool currentTypeIsGlobal = exactFound && OwnerIdsMatch("GlobalSetting", currentItemType.OwnerIdentityId);
+                LoadConfigurationEntries();
 
-                    // Any of the three tiers may seed the slot; later entries can only replace it
-                    // with a more specific tier.
-                    if (exactNotFound && (isDefaultConfig || isGlobalSetting || isForId))
+                List<ConfigurationEntry> results = new List<ConfigurationEntry>();
+                foreach (string itemKey in _configurations.Keys)
+                {
+                    foreach (ConfigurationEntry config in _configurations[itemKey])
                     {
-                        // This is currently the best match, add it
-                        results.Add(config);
-                    }
-                    else if (currentTypeIsDefault && isGlobalSetting)
-                    {
-                        // This is a better match than the default, return it instead
-                        results.Remove(currentItemType);
-                        results.Add(config);
-                    }
-                    else if ((currentTypeIsDefault || currentTypeIsGlobal) && isForId)
-                    {
-                        // This is a better match than the default or Global, return it instead
-                        results.Remove(currentItemType);
-                        results.Add(config);
+                        if (config.ItemType != itemTypeName)
+                        {
+                            continue;
+                        }
+                        ConfigurationEntry currentItemType = results.FirstOrDefault(c => c.ItemType == config.ItemType && c.ItemIdentifier == config.ItemIdentifier && c.ItemKey == config.ItemKey);
+                        bool exactFound = currentItemType != null;
+                        bool exactNotFound = currentItemType == null;
+                        bool isDefaultConfig = OwnerIdIsDefault(config.OwnerIdentityId);
+                        bool isGlobalSetting = OwnerIdsMatch("GlobalSetting", config.OwnerIdentityId);
+                        // Unlike the site-wide overloads, entries owned by the requested identity also
+                        // qualify. The comparison goes through the authorization provider, not plain
+                        // string equality.
+                        bool isForId = OwnerIdsMatch(config.OwnerIdentityId, forIdentityId);
+                        bool currentTypeIsDefault = exactFound && OwnerIdIsDefault(currentItemType.OwnerIdentityId);
+                        bool currentTypeIsGlobal = exactFound && OwnerIdsMatch("GlobalSetting", currentItemType.OwnerIdentityId);
+
+                        // Any of the three tiers may seed the slot; later entries can only replace it
+                        // with a more specific tier.
+                        if (exactNotFound && (isDefaultConfig || isGlobalSetting || isForId))
+                        {
+                            // This is currently the best match, add it
+                            results.Add(config);
+                        }
+                        else if (currentTypeIsDefault && isGlobalSetting)
+                        {
+                            // This is a better match than the default, return it instead
+                            results.Remove(currentItemType);
+                            results.Add(config);
+                        }
+                        else if ((currentTypeIsDefault || currentTypeIsGlobal) && isForId)
+                        {
+                            // This is a better match than the default or Global, return it instead
+                            results.Remove(currentItemType);
+                            results.Add(config);
+                        }
                     }
                 }
+                return results;
             }
-            return results;
         }
 
         /// <summary>
@@ -340,48 +360,52 @@ namespace Hmi.Web.Configuration
                 throw new ArgumentException("Required parameters should not be null or empty");
             }
 
-            LoadConfigurationEntries();
-
-            List<ConfigurationEntry> results = new List<ConfigurationEntry>();
-            // Same three-tier selection as the type-only identity overload, narrowed to one
-            // identifier.
-            foreach (string itemKey in _configurations.Keys)
+            // Read under the lock that loads and saves take, so the cache cannot change meanwhile.
+            lock (_lock)
             {
-                foreach (ConfigurationEntry config in _configurations[itemKey])
-                {
-                    if (config.ItemType != itemTypeName || config.ItemIdentifier != itemIdentifier)
-                    {
-                        continue;
-                    }
-                    ConfigurationEntry currentItemType = results.FirstOrDefault(c => c.ItemType == config.ItemType && c.ItemIdentifier == config.ItemIdentifier && c.ItemKey == config.ItemKey);
-                    bool exactFound = currentItemType != null;
-                    bool exactNotFound = currentItemType == null;
-                    bool isDefaultConfig = OwnerIdIsDefault(config.OwnerIdentityId);
-                    bool isGlobalSetting = OwnerIdsMatch("GlobalSetting", config.OwnerIdentityId);
-                    bool isForId = OwnerIdsMatch(config.OwnerIdentityId, forIdentityId);
-                    bool currentTypeIsDefault = exactFound && OwnerIdIsDefault(currentItemType.OwnerIdentityId);
-                    bool currentTypeIsGlobal = exactFound && OwnerIdsMatch("GlobalSetting", currentItemType.OwnerIdentityId);
+                LoadConfigurationEntries();
 
-                    if (exactNotFound && (isDefaultConfig || isGlobalSetting || isForId))
+                List<ConfigurationEntry> results = new List<ConfigurationEntry>();
+                // Same three-tier selection as the type-only identity overload, narrowed to one
+                // identifier.
+                foreach (string itemKey in _configurations.Keys)
+                {
+                    foreach (ConfigurationEntry config in _configurations[itemKey])
                     {
-                        // This is currently the best match, add it
-                        results.Add(config);
-                    }
-                    else if (currentTypeIsDefault && isGlobalSetting)
-                    {
-                        // This is a better match than the default, return it instead
-                        results.Remove(currentItemType);
-                        results.Add(config);
-                    }
-                    else if ((currentTypeIsDefault || currentTypeIsGlobal) && isForId)
-                    {
-                        // This is a better match than the default or Global, return it instead
-                        results.Remove(currentItemType);
-                        results.Add(config);
+                        if (config.ItemType != itemTypeName || config.ItemIdentifier != itemIdentifier)
+                        {
+                            continue;
+                        }
+                        ConfigurationEntry currentItemType = results.FirstOrDefault(c => c.ItemType == config.ItemType && c.ItemIdentifier == config.ItemIdentifier && c.ItemKey == config.ItemKey);
+                        bool exactFound = currentItemType != null;
+                        bool exactNotFound = currentItemType == null;
+                        bool isDefaultConfig = OwnerIdIsDefault(config.OwnerIdentityId);
+                        bool isGlobalSetting = OwnerIdsMatch("GlobalSetting", config.OwnerIdentityId);
+                        bool isForId = OwnerIdsMatch(config.OwnerIdentityId, forIdentityId);
+                        bool currentTypeIsDefault = exactFound && OwnerIdIsDefault(currentItemType.OwnerIdentityId);
+                        bool currentTypeIsGlobal = exactFound && OwnerIdsMatch("GlobalSetting", currentItemType.OwnerIdentityId);
+
+                        if (exactNotFound && (isDefaultConfig || isGlobalSetting || isForId))
+                        {
+                            // This is currently the best match, add it
+                            results.Add(config);
+                        }
+                        else if (currentTypeIsDefault && isGlobalSetting)
+                        {
+                            // This is a better match than the default, return it instead
+                            results.Remove(currentItemType);
+                            results.Add(config);
+                        }
+                        else if ((currentTypeIsDefault || currentTypeIsGlobal) && isForId)
+                        {
+                            // This is a better match than the default or Global, return it instead
+                            results.Remove(currentItemType);
+                            results.Add(config);
+                        }
                     }
                 }
+                return results;
             }
-            return results;
         }
 
         /// <summary>

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading.Tasks;
 using Framework.Web.Types.Configuration;
 using Hmi.Web.Configuration;
 using Newtonsoft.Json;
@@ -107,6 +108,25 @@ namespace Hmi.Web.Tests
             Assert.Equal("http://historian:9000/trends/", address.GetServiceAddress("/trends/").ToString());
             Assert.Equal("http://plant:8080/alarms/list", address.GetServiceAddress("alarms", "/list").ToString());
             Assert.Equal("http://plant:8080/GarnovexDataService/events", provider.GetLocalSystemDataServiceAddress("/events"));
+            Assert.Equal("http://plant:8080/GarnovexDataService/events", provider.GetLocalSystemDataServiceAddress("events"));
+        }
+
+        [Fact]
+        public void ReadsOnTwoThreadsAtOnceSeeTheSavedValue()
+        {
+            var provider = new WebConfigProvider(new FakeLogger(), new MemoryFileAccessor(), null);
+            provider.SaveConfigurationValues(Enumerable.Range(0, 100).Select(i => new ConfigurationEntry { OwnerIdentityId = "u" + i, ItemType = "Concurrent", ItemIdentifier = "Id", ItemKey = "ConcurrentKey", Value = "user" })
+                .Concat(new[] { new ConfigurationEntry { OwnerIdentityId = "GlobalSetting", ItemType = "Concurrent", ItemIdentifier = "Id", ItemKey = "ConcurrentKey", Value = "global" } }));
+            Action read = () =>
+            {
+                for (var i = 0; i < 2000; i++)
+                {
+                    Assert.Equal("global", provider.GetConfigurationValue("Concurrent", "Id", "ConcurrentKey").Value);
+                    Assert.Equal("global", provider.GetConfigurationValues("Concurrent").Single().Value);
+                }
+            };
+
+            Task.WaitAll(Task.Run(read), Task.Run(read));
         }
     }
 }
