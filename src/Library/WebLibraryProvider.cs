@@ -135,7 +135,7 @@ namespace Hmi.Web.Library
 
             try
             {
-                // Each item is loaded, changed and written on its own, outside the lock, so a
+                // Each item is loaded, changed and written on its own, under the lock, so a
                 // failure partway through a folder leaves the items before it already saved.
                 if (!SaveSingleItem(model))
                 {
@@ -184,8 +184,8 @@ namespace Hmi.Web.Library
 
                     var item = library[itemId];
                     // The stored item is changed in place. When the load came from cache this is
-                    // the cached dictionary itself, so the change is visible before the write
-                    // succeeds.
+                    // the cached dictionary itself; if the write fails, the next load reads the
+                    // file again.
                     item.SharedWithTeamIds = teamsSharedWith;
                     item.NameWhenShared = nameWhenShared;
 
@@ -208,44 +208,48 @@ namespace Hmi.Web.Library
 
             try
             {
-                // This reads the file directly, skipping the cache check, and runs without taking
-                // the lock.
-                content = _fileAccessor.ReadAllText(LibraryFolderName, LibraryFileName);
-
-                if (!string.IsNullOrEmpty(content))
+                // This reads the file directly, skipping the cache check, under the lock that the
+                // other library operations take.
+                lock (_lock)
                 {
-                    // If the file is missing or empty the previous cached library is kept and the
-                    // imported items are merged into it.
-                    _library = JsonConvert.DeserializeObject<Dictionary<Guid, LibraryContentItemModel>>(content);
-                }
+                    content = _fileAccessor.ReadAllText(LibraryFolderName, LibraryFileName);
 
-                if (libraryItems != null)
-                {
-                    foreach (var item in libraryItems)
+                    if (!string.IsNullOrEmpty(content))
                     {
-                        if (_library.ContainsKey(item.Key))
-                        {
-                            // The returned map is keyed by the id of the item already stored, and
-                            // its value is the display name of the incoming item. The incoming
-                            // item then overwrites the stored one.
-                            itemsAlreadyInLibrary.Add(_library[item.Key].ItemId, item.Value.DisplayName);
-                        }
-
-                        _library[item.Key] = item.Value;
+                        // If the file is missing or empty the previous cached library is kept and the
+                        // imported items are merged into it.
+                        _library = JsonConvert.DeserializeObject<Dictionary<Guid, LibraryContentItemModel>>(content);
                     }
+
+                    if (libraryItems != null)
+                    {
+                        foreach (var item in libraryItems)
+                        {
+                            if (_library.ContainsKey(item.Key))
+                            {
+                                // The returned map is keyed by the id of the item already stored, and
+                                // its value is the display name of the incoming item. The incoming
+                                // item then overwrites the stored one.
+                                itemsAlreadyInLibrary.Add(_library[item.Key].ItemId, item.Value.DisplayName);
+                            }
+
+                            _library[item.Key] = item.Value;
+                        }
+                    }
+
+                    var json = JsonConvert.SerializeObject(_library, Formatting.Indented);
+
+                    // The cache timestamp is not updated here, so the next load sees a file newer than
+                    // the last read and reads it again.
+                    _fileAccessor.WriteAllText(LibraryFolderName, LibraryFileName, json);
+
+                    return itemsAlreadyInLibrary;
                 }
-
-                var json = JsonConvert.SerializeObject(_library, Formatting.Indented);
-
-                // The cache timestamp is not updated here, so the next load sees a file newer than
-                // the last read and reads it again.
-                _fileAccessor.WriteAllText(LibraryFolderName, LibraryFileName, json);
-
-                return itemsAlreadyInLibrary;
             }
             catch (Exception exception)
             {
                 _webLogger.LogError(loggingCategory, "There was an issue writing to the library repository.", exception);
+                _libraryLastReadUtc = DateTime.MinValue;
                 throw;
             }
         }
@@ -333,27 +337,30 @@ namespace Hmi.Web.Library
 
         private bool SaveSingleItem(LibraryContentItemModel contentItem)
         {
-            var library = LoadLibraryItemsFromPermanentStorage();
-            var currentChildren = contentItem.Children;
-            // Children are removed before storing so that each node is saved under its own key and
-            // not nested inside its parent. They are put back afterwards for the recursive save of
-            // the children.
-            contentItem.Children = null;
-
-            if (library.ContainsKey(contentItem.ItemId))
+            lock (_lock)
             {
-                library[contentItem.ItemId] = contentItem;
+                var library = LoadLibraryItemsFromPermanentStorage();
+                var currentChildren = contentItem.Children;
+                // Children are removed before storing so that each node is saved under its own key and
+                // not nested inside its parent. They are put back afterwards for the recursive save of
+                // the children.
+                contentItem.Children = null;
+
+                if (library.ContainsKey(contentItem.ItemId))
+                {
+                    library[contentItem.ItemId] = contentItem;
+                }
+                else
+                {
+                    library.Add(contentItem.ItemId, contentItem);
+                }
+
+                SaveToPermanentStorage(library);
+
+                contentItem.Children = currentChildren;
+
+                return true;
             }
-            else
-            {
-                library.Add(contentItem.ItemId, contentItem);
-            }
-
-            SaveToPermanentStorage(library);
-
-            contentItem.Children = currentChildren;
-
-            return true;
         }
 
         private void SaveToPermanentStorage(Dictionary<Guid, LibraryContentItemModel> libraryItems)
@@ -381,6 +388,9 @@ namespace Hmi.Web.Library
             catch (Exception exception)
             {
                 _webLogger.LogError(loggingCategory, "There was an issue writing to the library repository.", exception);
+
+                // The cache may hold changes that were not written, so the next load reads the file.
+                _libraryLastReadUtc = DateTime.MinValue;
                 throw;
             }
         }

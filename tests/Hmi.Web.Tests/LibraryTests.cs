@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using Framework.Web.Types.Library;
 using Hmi.Web.Library;
 using Xunit;
@@ -112,6 +113,17 @@ namespace Hmi.Web.Tests
             var owner = FakeAuthorizationProvider.User("owner");
             Assert.Equal(new[] { "first", "second" }, library.GetLibraryItemList(_contentType, owner, false, false).Select(i => i.DisplayName).OrderBy(n => n));
             Assert.Contains(first.ItemId.ToString(), files.ReadAllText("Library", "Library.json"));
+        }
+
+        [Fact]
+        public void SavesAndImportsOnTwoThreadsAtOnceAllStay()
+        {
+            var items = Enumerable.Range(0, 200).Select(i => Item("item" + i)).ToList();
+            var saves = Task.Run(() => items.Take(100).ToList().ForEach(item => Save(item)));
+            var imports = Task.Run(() => items.Skip(100).ToList().ForEach(item => _library.ImportMenu(new Dictionary<Guid, LibraryContentItemModel> { { item.ItemId, item } })));
+            Task.WaitAll(saves, imports);
+
+            Assert.Equal(200, _library.GetLibraryItemList(_contentType, FakeAuthorizationProvider.User("owner"), false, false).Count());
         }
 
         [Fact]
