@@ -81,7 +81,7 @@ namespace Hmi.Web.Applications
             else
             {
                 // Order follows the settings file, not the order of the user's id list.
-                apps = ApplicationSettingsMapper.ApplicationSettingsListToFramework(bundle.ApplicationsSettings.Where(a => appIdsForUser.Contains(a.Id)));
+                apps = ApplicationSettingsMapper.ApplicationSettingsListToFramework(bundle.ApplicationsSettings?.Where(a => appIdsForUser.Contains(a.Id)));
             }
 
             apps = FilterApplicationByPrivilege(identity.AuthorizedUser, apps);
@@ -121,7 +121,7 @@ namespace Hmi.Web.Applications
             {
                 // The custom script entry here is passed through the mapper, which sets its
                 // Enabled flag from configuration.
-                apps = ApplicationSettingsMapper.ConfigurationApplicationSettingsListToFramework(bundle.ConfigurationApplicationsSettings.Where(a => appIdsForUser.Contains(a.Id)));
+                apps = ApplicationSettingsMapper.ConfigurationApplicationSettingsListToFramework(bundle.ConfigurationApplicationsSettings?.Where(a => appIdsForUser.Contains(a.Id)));
             }
 
             apps = FilterApplicationByPrivilege(identity.AuthorizedUser, apps);

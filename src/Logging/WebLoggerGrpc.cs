@@ -39,7 +39,10 @@ namespace Hmi.Web.Logging
             {
                 messageBuilder.Append("Server: " + Environment.MachineName);
                 messageBuilder.Append(" | ");
-                messageBuilder.Append($"Process Id: {Process.GetCurrentProcess().Id}");
+                using (var process = Process.GetCurrentProcess())
+                {
+                    messageBuilder.Append($"Process Id: {process.Id}");
+                }
                 messageBuilder.Append(" | ");
                 messageBuilder.Append("Details: " + details);
 

@@ -197,9 +197,8 @@ namespace Hmi.Web.Selection
             }
 
             List<SelectionDeviceGroup> sortedDeviceGroups = new List<SelectionDeviceGroup>();
-            // HashSet order is not guaranteed, so the root groups come out in insertion order in
-            // practice, not sorted by name.
-            foreach (string audience in folders)
+            // The root groups are sorted by name; a root group's path is its name.
+            foreach (string audience in folders.OrderBy(f => f))
             {
                 if (folderNodes.ContainsKey(audience))
                 {
