@@ -55,6 +55,10 @@ namespace Hmi.Web.Authorization
 
     public AuthorizationResult GetWebUser( string identityId, bool allowCache )
     {
+      if ( !allowCache ) {
+        _userCache.Expire( new GrpcPlatformAuthResponse { SessionInformation = AuthorizationSupport.GetCurrentUserSessionInformation() } );
+      }
+
       return GetWebUser( identityId );
     }
 
