@@ -360,11 +360,11 @@ namespace Hmi.Web.Authorization
         return DefaultResponse();
       }
 
-      // ResponseCode 0 marks success; every failure path uses 1 with a null user.
+      // ValidUser marks success; every failure path uses InvalidCredentials with a null user.
       return new GrpcPlatformAuthResponse
       {
         PlatformUser = user,
-        ResponseCode = 0,
+        ResponseCode = (int)PlatformResponseCode.ValidUser,
         SessionInformation = sessionInformation
       };
     }
@@ -381,7 +381,7 @@ namespace Hmi.Web.Authorization
       return new GrpcPlatformAuthResponse
       {
         PlatformUser = null,
-        ResponseCode = 1
+        ResponseCode = (int)PlatformResponseCode.InvalidCredentials
       };
     }
   }
