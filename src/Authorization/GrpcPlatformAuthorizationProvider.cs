@@ -71,8 +71,7 @@ namespace Hmi.Web.Authorization
     {
       // Strict and Windows sign-ins share one path and differ only in the AuthenticationType sent
       // to the service.
-      var response = AuthenticateUser(AuthenticationType.Strict, userName, password);
-      return response;
+      return AuthenticateUser(AuthenticationType.Strict, userName, password);
     }
 
     /// <summary>
@@ -89,8 +88,7 @@ namespace Hmi.Web.Authorization
     /// </returns>
     public IPlatformAuthResponse GetWindowsUser(string userName, SecureString password)
     {
-      var response = AuthenticateUser(AuthenticationType.Windows, userName, password);
-      return response;
+      return AuthenticateUser(AuthenticationType.Windows, userName, password);
     }
 
     /// <summary>

@@ -183,10 +183,8 @@ namespace Hmi.Web.Authorization
       }
 
       var sessionInformation = AuthorizationSupport.GetCurrentUserSessionInformation();
-      var authorizationProvider = new GrpcPlatformAuthorizationProvider();
-      var password = authorizationProvider.GetSessionPassword( sessionInformation, identityId );
 
-      return password;
+      return new GrpcPlatformAuthorizationProvider().GetSessionPassword( sessionInformation, identityId );
     }
 
     public static IPlatformUser GetPlatformUser( IWebUser webUser )

@@ -238,9 +238,8 @@ namespace Hmi.Web.Authorization
 
       // Tokens are generally a 24 hour period - in testing a quarter of this lifetime is acceptable
       durationBuffer /= TOKEN_DURATION_DIVISOR;
-      var validToDate = utcCurrent.AddTicks(durationBuffer);
 
-      return validToDate;
+      return utcCurrent.AddTicks(durationBuffer);
     }
 
     /// <summary>

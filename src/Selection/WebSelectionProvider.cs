@@ -340,8 +340,7 @@ namespace Hmi.Web.Selection
         /// <returns>A set of localized Key/string pairs for the metadata group names.</returns>
         private Dictionary<string, string> GetGroupNameLookup(string locale)
         {
-            Dictionary<string, string> groupNameLookup = GetCaseInsensativeLookup("Metadata", locale);
-            return groupNameLookup;
+            return GetCaseInsensativeLookup("Metadata", locale);
         }
 
         /// <summary>
@@ -351,8 +350,7 @@ namespace Hmi.Web.Selection
         /// <returns>A set of localized Key/string pairs for the metadata datapoints.</returns>
         private Dictionary<string, string> GetDataPointNameLookup(string locale)
         {
-            Dictionary<string, string> dataPointLookup = GetCaseInsensativeLookup("Tags", locale);
-            return dataPointLookup;
+            return GetCaseInsensativeLookup("Tags", locale);
         }
 
         /// <summary>
