@@ -42,8 +42,8 @@ namespace Hmi.Web.Applications
         /// </summary>
         public IEnumerable<FrameworkApplication> GetAllApplications()
         {
-            var bundle = _applicationSettingsService.GetApplicationSettingsBundle()?.ApplicationsSettings;
-            return ApplicationSettingsMapper.ApplicationSettingsListToFramework(bundle);
+            var applicationsSettings = _applicationSettingsService.GetApplicationSettingsBundle()?.ApplicationsSettings;
+            return ApplicationSettingsMapper.ApplicationSettingsListToFramework(applicationsSettings);
         }
 
         /// <summary>
@@ -131,8 +131,8 @@ namespace Hmi.Web.Applications
 
         private IEnumerable<FrameworkConfigurationApplication> GetAllConfigurationApplications()
         {
-            var bundle = _applicationSettingsService.GetApplicationSettingsBundle()?.ConfigurationApplicationsSettings;
-            return ApplicationSettingsMapper.ConfigurationApplicationSettingsListToFramework(bundle);
+            var configurationApplicationsSettings = _applicationSettingsService.GetApplicationSettingsBundle()?.ConfigurationApplicationsSettings;
+            return ApplicationSettingsMapper.ConfigurationApplicationSettingsListToFramework(configurationApplicationsSettings);
         }
 
         /// <summary>

@@ -152,21 +152,21 @@ namespace Hmi.Web.Configuration
         /// with '_'. For example, an id "a/b" becomes "a_b", so the file stays in the Entities
         /// folder, and ids that differ only in such characters map to the same file.
         /// </summary>
-        private static string ReplaceInvalidPathNameCharacters(string entityType)
+        private static string ReplaceInvalidPathNameCharacters(string name)
         {
             // The backslash is a separator on Windows, and under Mono with MONO_IOMAP too.
             var invalidCharacters = Path.GetInvalidFileNameChars().Concat(new[] { '\\' }).ToArray();
-            // Iterates over a snapshot of the characters because entityType is reassigned inside
+            // Iterates over a snapshot of the characters because name is reassigned inside
             // the loop.
-            foreach (var character in entityType.ToArray())
+            foreach (var character in name.ToArray())
             {
                 if (invalidCharacters.Contains(character))
                 {
-                    entityType = entityType.Replace(character, '_');
+                    name = name.Replace(character, '_');
                 }
             }
 
-            return entityType;
+            return name;
         }
 
         private static string GetFileName(string entityType, string id)

@@ -448,15 +448,15 @@ namespace Hmi.Web.Library
             }
         }
 
-        private static IEnumerable<Guid> GetAllDescendantItemIds(Dictionary<Guid, LibraryContentItemModel> library, LibraryContentItemModel rootItemItem)
+        private static IEnumerable<Guid> GetAllDescendantItemIds(Dictionary<Guid, LibraryContentItemModel> library, LibraryContentItemModel rootItem)
         {
-            var ids = new List<Guid> { rootItemItem.ItemId };
+            var ids = new List<Guid> { rootItem.ItemId };
 
             foreach (var item in library.Values)
             {
                 // Each level scans every item, so the work grows as the item count times the
                 // depth. A cycle of parent ids would recurse without end.
-                if (item.ParentId == rootItemItem.ItemId)
+                if (item.ParentId == rootItem.ItemId)
                 {
                     ids.AddRange(GetAllDescendantItemIds(library, item));
                 }
